@@ -247,6 +247,7 @@ namespace WindowsApplication1
 
         private void COMList_EditValueChanged(object sender, EventArgs e)
         {
+            portName = COMList.Text;
             // Keeps only the text inside the last pair of parentheses, so "Port (COM3)" becomes
             // "COM3". A name without parentheses does not match and is kept unchanged.
             portName1 = Regex.Replace(portName, @"(.*\()(.*)(\).*)", "$2");

@@ -23,7 +23,118 @@ namespace WindowsApplication1
 
         static ulong SysInt = 0x00;
 
+        string Log = "";
+        uint SystemTick1s = 0;
+        bool InitHideFirst = true;
+        /// <summary>
+        /// 100 = idle, 1 = loss seen but not yet logged, 0 = logged
+        /// </summary>
+        int IsPowerLostFirst = 100;
+        bool IsNeedShowShutDownForm = false;
+        bool IsNeedShutDown = false;
+        int UPSAbnormalStartLog = 0;
+        int UPSVer = 1;
+        /// <summary>
+        /// 自动波特率时每次重连加 1，选择下一个波特率
+        /// </summary>
+        int ComParIndex = 0;
+        ToolTip[] ToolTips = new ToolTip[100];
+        string portName = "";
+        string portName1 = "";
+        string serviceName = "UPSService";
+        string serviceFilePath = System.IO.Path.Combine(Application.StartupPath, "UPSService.exe");
+        ShutDownForm ShutDownFormV;
+        WarningForm WarningFormV;
 
+        public MainForm()
+        {
+            InitializeComponent();
+            ParLoad();
+            AddToolTip();
+            PCShutDownViewFlush();
+            COMList.Items.AddRange(SerialPort.GetPortNames());
+            if (COMList.Items.Count > 0) COMList.SelectedIndex = 0;
+            ShutDownFormV = new ShutDownForm();
+            WarningFormV = new WarningForm();
+            InstallServiceOnStart();
+            kernelTimer.Start();
+            timer1.Start();
+            timer2.Start();
+            if (initCheck_AutoConnect && checkEditAutoConnect.Checked) EnableConnect();
+        }
+
+        /// <summary>
+        /// 打开串口并开始 Modbus 通信
+        /// </summary>
+        private void EnableConnect()
+        {
+            try
+            {
+                // With auto baud "YES", each reconnect takes the next baud rate of the list.
+                if (comboBoxAutoBuad.Text == "YES" && ComParIndex > 0) comboBoxBuad.SelectedIndex = ComParIndex % comboBoxBuad.Items.Count;
+                serialPortX.PortName = portName1;
+                serialPortX.BaudRate = Convert.ToInt32(comboBoxBuad.Text);
+                serialPortX.Parity = (Parity)comboBoxComCheckBit.SelectedIndex;
+                serialPortX.Open();
+                Modbus.MBInit(serialPortX);
+                IsClosed = 0;
+            }
+            catch (Exception ex)
+            {
+                addMessage(portName1 + " " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// 关闭串口
+        /// </summary>
+        private void DisableConnect()
+        {
+            try
+            {
+                serialPortX.Close();
+            }
+            catch
+            {
+            }
+            IsClosed = 1;
+            uiImageButtonConnect.BackgroundImage = global::GarveLix.Properties.Resources.C2;
+        }
+
+        private void addMessage(string str)
+        {
+            str = DateTime.Now.ToString() + "  " + str;
+            listBoxMessage.Items.Add(str);
+            listBoxMessage.TopIndex = listBoxMessage.Items.Count - 1;
+            GlobalVar.writeMessage(str);
+        }
+
+        private void WriteRunLog()
+        {
+            if (!checkEditIsNeedRunMessage.Checked) return;
+            GlobalVar.writeRunMessage(DateTime.Now.ToString() + "  VolIn:" + Modbus.Get_27_40016_VolI + "mV VolOut:" + Modbus.Get_29_40018_VolO +
+                "mV Current:" + Modbus.Get_30_40019_Current + "mA SOC:" + Modbus.Get_37_40026_Soc + "% Charge:" + Modbus.Get_38_40027 +
+                " State:" + Modbus.Get_36_40025 + " Temp:" + (Modbus.Get_46_40035 - 1000) + " T:" + Modbus.SendFrameCount + " R:" + Modbus.RevFrameCount);
+        }
+
+        /// <summary>
+        /// 把界面上的 ADS 设置交给 BeckhoffADS，并启动一次它的线程
+        /// </summary>
+        private void ADS_Loop()
+        {
+            BeckhoffADS.ADS_Enable = checkBoxADS_Enable.Checked;
+            BeckhoffADS.JsonInfo_Enable = checkBoxJsonInfo_Enable.Checked;
+            BeckhoffADS.AmsNetID = textBoxADSAMSNetID.Text;
+            BeckhoffADS.IPPort = textBoxADS_Port.Text;
+            BeckhoffADS.IPAddr = textBoxADS_IPAddr.Text;
+            BeckhoffADS.VarPre = textBoxADS_VarPre.Text;
+            if (BeckhoffADS.ThreadP == null)
+            {
+                BeckhoffADS.ThreadStartP = new System.Threading.ParameterizedThreadStart(BeckhoffADS.ThreadLoop);
+                BeckhoffADS.ThreadP = new System.Threading.Thread(BeckhoffADS.ThreadStartP) { IsBackground = true };
+                BeckhoffADS.ThreadP.Start();
+            }
+        }
     }
 
     internal class Person
@@ -91,6 +202,9 @@ namespace WindowsApplication1
 
             // 获取当前用户身份
             var identity = System.Security.Principal.WindowsIdentity.GetCurrent(); //获取身份
+
+            Application.ThreadException += GlobalVar.Application_ThreadException;
+            AppDomain.CurrentDomain.UnhandledException += GlobalVar.CurrentDomain_UnhandledException;
 
             // 运行主窗体
             Application.EnableVisualStyles();
