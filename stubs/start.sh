@@ -13,11 +13,13 @@ gcc -shared -fPIC -o "$run/ptyshim.so" "$root/stubs/ptyshim.c" -ldl
 [ -f "$run/AppData/UPSCfg.json" ] || cp "$root/stubs/UPSCfg.json" "$run/AppData/UPSCfg.json"
 [ -f "$run/ups-readings.txt" ] || cp "$root/stubs/ups-readings.txt" "$run/ups-readings.txt"
 ln -sf AppData/UPSCfg.json "$run/C:\\SmartUPS\\AppData\\UPSCfg.json"
-python3 -u "$root/stubs/ups_standin.py" "$run/ups-readings.txt" "${UPS_NODE:-1}" > "$run/ups.log" &
+python3 -u "$root/stubs/ups_standin.py" "$run/ups-readings.txt" "${UPS_NODE:-1}" "$run/ttyUPS" > "$run/ups.log" &
 ups=$!
 trap 'kill $ups 2>/dev/null' EXIT
-until port=$(head -n 1 "$run/ups.log") && [ -n "$port" ]; do sleep 0.1; done
-echo "UPS stand-in on $port: type it into the Port box of the Status page, then click the connect button."
+until [ -s "$run/ups.log" ]; do sleep 0.1; done
+echo "UPS stand-in on $(head -n 1 "$run/ups.log"), linked as $run/ttyUPS: type that path into the Port box of"
+echo "the Status page, then click the connect button. To stop and restart the stand-in:"
+echo "  kill $ups; python3 -u stubs/ups_standin.py run/ups-readings.txt 1 run/ttyUPS >> run/ups.log &"
 echo "Stand-in log: $run/ups.log; readings: $run/ups-readings.txt"
 cd "$run"
 if [ -n "${DISPLAY:-}" ]; then x=(); else x=(xvfb-run -a); fi

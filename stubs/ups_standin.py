@@ -1,8 +1,9 @@
 #!/usr/bin/env python3
 """Stand-in for the UPS itself (a device): a Modbus RTU slave on a pseudo-terminal.
 
-Usage: ups_standin.py READINGS_FILE [NODE_ID]
-Prints the pty's path on its first line; the program opens that path as its serial port.
+Usage: ups_standin.py READINGS_FILE [NODE_ID [LINK]]
+Prints the pty's path on its first line; the program opens that path as its serial port. With
+LINK, a symbolic link of that name points at the pty, so a restarted stand-in keeps one path.
 47 holding registers from 39990: function 3 reads them, function 16 writes them, CRC16,
 replies only to NODE_ID (default 1). Readings come from READINGS_FILE, lines "register=value",
 re-read at every request, so input voltage, SOC and state can be changed while it runs.
@@ -75,6 +76,10 @@ def main():
     path, node = sys.argv[1], int(sys.argv[2]) if len(sys.argv) > 2 else 1
     master, slave = os.openpty()
     tty.setraw(slave)  # no echo, no line editing: bytes pass as they are
+    if len(sys.argv) > 3:
+        if os.path.lexists(sys.argv[3]):
+            os.remove(sys.argv[3])
+        os.symlink(os.ttyname(slave), sys.argv[3])
     print(os.ttyname(slave), flush=True)
     kept, last, request = {}, [0] * COUNT, b""
     while True:
