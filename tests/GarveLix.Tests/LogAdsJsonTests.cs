@@ -40,14 +40,15 @@ namespace GarveLix.Tests
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
             MainForm form = null;
-            while (form == null)
+            while (form == null && ui.IsAlive)
             {
                 Thread.Sleep(100);
                 form = Application.OpenForms.OfType<MainForm>().FirstOrDefault();
             }
             // What WinForms does with an exception a handler on the window thread lets through.
-            form.Invoke(new Action(() => Application.OnThreadException(new InvalidOperationException("window thread fault"))));
-            form.Invoke(new Action(Application.ExitThread));
+            form.BeginInvoke(new Action(() => Application.OnThreadException(new InvalidOperationException("window thread fault"))));
+            for (int i = 0; i < 50 && !File.Exists(settings.ErrLogPath); i++) Thread.Sleep(100);
+            form.BeginInvoke(new Action(Application.ExitThread));
             Assert.True(ui.Join(5000));
             Assert.Null(fault);
             Assert.Contains("window thread fault", File.ReadAllText(settings.ErrLogPath));
