@@ -128,6 +128,8 @@ namespace WindowsApplication1
             uiImageButtonConnect.BackgroundImage = global::GarveLix.Properties.Resources.C2;
             uiImageButtonConnect.BackgroundImageLayout = ImageLayout.Stretch;
             uiImageButtonConnect.Click += ButtonConnect_ItemClick;
+            // These two save at once on a click, not on CheckedChanged: ParLoad sets them, and a save
+            // in the middle of loading would write the fields not loaded yet.
             checkEditAutoConnect = Add(tabPageStatus, new CheckBox(), 290, 258, 120, "Auto connect");
             checkEditAutoConnect.Click += checkEdit7_CheckedChanged;
             checkEditAutoHide = Add(tabPageStatus, new CheckBox(), 420, 258, 120, "Auto hide");
