@@ -108,7 +108,7 @@ namespace GarveLix.Tests
         {
             for (int i = 0; i < times; i++)
             {
-                Thread.Sleep(150);
+                Thread.Sleep(250);
                 Tick(form, "kernelTimer");
             }
         }
