@@ -7,8 +7,8 @@ LINK, a symbolic link of that name points at the pty, so a restarted stand-in ke
 47 holding registers from 39990: function 3 reads them, function 16 writes them, CRC16,
 replies only to NODE_ID (default 1). Readings come from READINGS_FILE, lines "register=value",
 re-read at every request, so input voltage, SOC and state can be changed while it runs.
-Settings written by function 16 (40003-40015) are kept and read back; 39991 = 1 (restart) and
-39992 = 1 (factory reset, which drops the kept settings) are acted on and printed.
+Settings written by function 16 (40003-40015) are kept and read back; each write is printed,
+with "restart" for 39991 = 1 and "factory reset" for 39992 = 1, which drops the kept settings.
 """
 import os
 import select
