@@ -21,8 +21,6 @@ namespace GarveLix.Tests
             return form;
         }
 
-        static string[] Messages(MainForm form) => Ui.Get<ListBox>(form, "listBoxMessage").Items.Cast<string>().ToArray();
-
         static Color Pixel(MainForm form) => ((Bitmap)Ui.Get<Button>(form, "uiImageButtonConnect").BackgroundImage).GetPixel(0, 0);
 
         [Fact]
@@ -33,7 +31,7 @@ namespace GarveLix.Tests
             {
                 MainForm form = Connect(ups, Ui.Settings(dir));
                 Ui.Poll(form, 6);
-                Assert.Contains(Messages(form), m => m.EndsWith("Connected"));
+                Assert.Contains(Ui.Messages(form), m => m.EndsWith("Connected"));
                 Assert.Equal(Properties.Resources.C1.GetPixel(0, 0), Pixel(form));
                 Assert.Equal("24000mV", Ui.Get<Label>(form, "VIV").Text);
                 Assert.Equal("1500mA", Ui.Get<Label>(form, "COV").Text);
@@ -84,7 +82,7 @@ namespace GarveLix.Tests
                 }
                 Assert.Equal(0u, Modbus.RevFrameCount);
                 Assert.StartsWith("Check Port", Ui.Get<Label>(form, "labelWarning").Text);
-                Assert.Equal(2, Messages(form).Count(m => m.EndsWith("Connection interrupt")));
+                Assert.Equal(2, Ui.Messages(form).Count(m => m.EndsWith("Connection interrupt")));
                 // Two reconnects with auto baud: the third baud rate of the list.
                 Assert.Equal("38400", Ui.Get<ComboBox>(form, "comboBoxBuad").Text);
                 Assert.EndsWith("Disconnect!!!", Ui.Get<NotifyIcon>(form, "notifyIcon1").Text);
@@ -93,7 +91,7 @@ namespace GarveLix.Tests
                 Ui.Get<TextBox>(form, "textBoxRS485DevID").Text = "1";
                 Ui.Poll(form, 2);
                 Ui.Tick(form, "timer1");
-                Assert.EndsWith("Connected", Messages(form).Last());
+                Assert.EndsWith("Connected", Ui.Messages(form).Last());
                 Assert.False(Ui.Get<WarningForm>(form, "WarningFormV").Visible);
                 form.Dispose();
             }

@@ -47,8 +47,6 @@ namespace GarveLix.Tests
             }
         }
 
-        static string[] Messages(MainForm form) => Ui.Get<ListBox>(form, "listBoxMessage").Items.Cast<string>().ToArray();
-
         [Fact]
         public void TimeModeShutsDownWhenTheCountdownEnds()
         {
@@ -62,8 +60,8 @@ namespace GarveLix.Tests
             Assert.Equal(0, ScriptRuns);
             Seconds(form, 1);
             Assert.Equal(1, ScriptRuns);
-            Assert.Single(Messages(form), m => m.Contains("PC To ShutDown When Vol:5000mV After6S"));
-            Assert.Contains(Messages(form), m => m.Contains("PC ShutDown When 0 Vol:5000mV"));
+            Assert.Single(Ui.Messages(form), m => m.Contains("PC To ShutDown When Vol:5000mV After6S"));
+            Assert.Contains(Ui.Messages(form), m => m.Contains("PC ShutDown When 0 Vol:5000mV"));
             form.Dispose();
         }
 

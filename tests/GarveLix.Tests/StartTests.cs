@@ -36,7 +36,7 @@ namespace GarveLix.Tests
 
             form.Close();
             Assert.False(form.Visible);
-            Assert.Contains(Ui.Get<ListBox>(form, "listBoxMessage").Items.Cast<string>(), m => m.EndsWith("Minimized"));
+            Assert.Contains(Ui.Messages(form), m => m.EndsWith("Minimized"));
             Ui.Call(form, "View_Click", null, EventArgs.Empty);
             Assert.True(form.Visible);
             form.Dispose();

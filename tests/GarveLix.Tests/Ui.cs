@@ -35,6 +35,9 @@ namespace GarveLix.Tests
 
         public static void Call(object target, string name, params object[] args) => target.GetType().GetMethod(name, All).Invoke(target, args);
 
+        /// <summary>The lines of the window's message view.</summary>
+        public static string[] Messages(MainForm form) => Get<ListBox>(form, "listBoxMessage").Items.Cast<string>().ToArray();
+
         /// <summary>Runs a timer's Tick handler once, as one second of the program.</summary>
         public static void Tick(MainForm form, string timer, int times = 1)
         {
