@@ -30,8 +30,8 @@ namespace GarveLix
             }
 
             // 计算进度条宽度
-            float progress = (float)Value / Maximum;
-            // Example: Value 30, Maximum 100 and Width 200 give 0.3 and a 60-pixel bar.
+            float progress = Maximum > Minimum ? (float)(Value - Minimum) / (Maximum - Minimum) : 0;
+            // Example: Value 30, Minimum 0, Maximum 100 and Width 200 give 0.3 and a 60-pixel bar.
             int progressWidth = (int)(Width * progress);
 
             // 绘制进度条

@@ -416,7 +416,7 @@ namespace GarveLix
 
             textBoxAppBatPath = "";
             textBoxAppBatPar = "";
-            textBoxADS_IPAddr = "127.0.0.1.1.1";
+            textBoxADS_IPAddr = "127.0.0.1";
             textBoxADS_Port = "851";
             textBoxADS_VarPre = "ESUPS";
 

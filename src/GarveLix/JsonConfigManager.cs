@@ -53,10 +53,9 @@ namespace GarveLix
                 throw new ArgumentNullException(nameof(obj));
 
 
-            // filePath must include a folder. A bare file name gives an empty directory name,
-            // which CreateDirectory rejects with ArgumentException outside the wrapping try.
+            // A bare file name has no folder part and is written to the working folder.
             string DirPath = Path.GetDirectoryName(filePath);
-            if (!Directory.Exists(DirPath))
+            if (!string.IsNullOrEmpty(DirPath) && !Directory.Exists(DirPath))
 			{
                 Directory.CreateDirectory(DirPath);
             }

@@ -23,9 +23,9 @@ namespace GarveLix
             }
             if (existPath == false)
             {
-                // No separator is added before pathValue, so PathOld must already end with ";".
+                // One separator goes before pathValue, whether or not PathOld ends with ";".
                 // This changes only the current process's environment.
-                SetEnvironmentVariable("PATH", PathOld + pathValue + ";"); //添加新的环境变量
+                SetEnvironmentVariable("PATH", PathOld.TrimEnd(';') + ";" + pathValue + ";"); //添加新的环境变量
             }
 
         }

@@ -111,6 +111,13 @@ namespace GarveLix.Tests
             Assert.Contains("\"upsBatterySOC\": 66", File.ReadAllText(settings.textBoxJsoninfo_Path));
             Ui.Tick(form, "kernelTimer");
             Assert.Contains("\"upsBatterySOC\": 65", File.ReadAllText(settings.textBoxJsoninfo_Path));
+
+            // A bare file name, saved from the window, lands in the working folder.
+            Environment.CurrentDirectory = dir;
+            Ui.Get<TextBox>(form, "textBoxJsoninfo_Path").Text = "Info";
+            Ui.Call(form, "ParSaveButton_Click", null, EventArgs.Empty);
+            Ui.Tick(form, "kernelTimer", 5);
+            Assert.Equal(65u, JsonConfigManager.LoadFromFile<UPSINFO>(Path.Combine(dir, "Info.json")).UPSBatterySOC);
             form.Dispose();
         }
     }
