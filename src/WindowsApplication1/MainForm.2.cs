@@ -240,9 +240,8 @@ namespace WindowsApplication1
 
         private void editNode_EditValueChanged(object sender, EventArgs e)
         {
-            // Convert.ToUInt16 throws on empty or non-numeric text and on values above 65535.
-            // Nothing in this handler catches it.
-            Modbus.gNode = Convert.ToUInt16(textBoxRS485DevID.Text);
+            // Empty or non-numeric text, as while the id is typed, keeps the last node.
+            if (UInt16.TryParse(textBoxRS485DevID.Text, out ushort node)) Modbus.gNode = node;
         }
 
         private void COMList_EditValueChanged(object sender, EventArgs e)
@@ -370,8 +369,9 @@ namespace WindowsApplication1
             {
                 ParSave(false);
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -476,7 +476,7 @@ namespace WindowsApplication1
             {
                 Process p1 = new Process();
                 p1.StartInfo.FileName = textBoxAppBatPath.Text;
-                p1.StartInfo.Arguments = "";
+                p1.StartInfo.Arguments = textBoxAppBatPar.Text;
                 p1.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 p1.StartInfo.CreateNoWindow = false;
                 // This assignment replaces the earlier WindowStyle, so the script runs in a normal
@@ -487,6 +487,7 @@ namespace WindowsApplication1
                 {
                     Thread.Sleep(20);
                 }
+                p1.Dispose();
                 return true;
             }
             catch
@@ -549,13 +550,13 @@ namespace WindowsApplication1
         {
             bool[] isMatch = new bool[12];
             /*input*/
-            Regex reg1 = new Regex(@"(^[1-9]?[0-9]$)|100");
+            Regex reg1 = new Regex(@"^([1-9]?[0-9]|100)$");
             if (!reg1.IsMatch(textBaseSet40010.Text))
             {
                 MessageBox.Show("Please enter a legal number");
             }
             isMatch[0] = reg1.IsMatch(textBaseSet40010.Text);
-            reg1 = new Regex(@"^[0-9]|[1-9][0 - 9][0 - 9]{ 0, 2 } |[1 - 5][0 - 9]{ 4}| 6([0 - 4][0 - 9]{ 3}| 5([0 - 4][0 - 9]{ 2}| 5([0 - 2][0 - 9] | 3[0 - 5])))");
+            reg1 = new Regex(@"^([0-9]|[1-9][0-9][0-9]{0,2}|[1-5][0-9]{4}|6([0-4][0-9]{3}|5([0-4][0-9]{2}|5([0-2][0-9]|3[0-5]))))$");
             if (!reg1.IsMatch(textBaseSet40011.Text))
             {
                 MessageBox.Show("Please enter a legal number");
@@ -567,28 +568,28 @@ namespace WindowsApplication1
             isMatch[3] = reg1.IsMatch(textBase40013.Text);
 
             /*output*/
-            reg1 = new Regex(@"^[0-2]");
+            reg1 = new Regex(@"^[0-2]$");
             if (!reg1.IsMatch(textBase40005.Text))
             {
                 MessageBox.Show("Please enter a legal number ");
             }
             isMatch[4] = reg1.IsMatch(textBase40005.Text);
 
-            reg1 = new Regex(@"^[0-9]|[1-9][0 - 9][0 - 9]{ 0, 2 } |[1 - 5][0 - 9]{ 4}| 6([0 - 4][0 - 9]{ 3}| 5([0 - 4][0 - 9]{ 2}| 5([0 - 2][0 - 9] | 3[0 - 5])))");
+            reg1 = new Regex(@"^([0-9]|[1-9][0-9][0-9]{0,2}|[1-5][0-9]{4}|6([0-4][0-9]{3}|5([0-4][0-9]{2}|5([0-2][0-9]|3[0-5]))))$");
             if (!reg1.IsMatch(textBase40007.Text))
             {
                 MessageBox.Show("Please enter a legal number ");
             }
             isMatch[5] = reg1.IsMatch(textBase40007.Text);
 
-            reg1 = new Regex(@"^[0-9]|[1-9][0 - 9][0 - 9]{ 0, 2 } |[1 - 5][0 - 9]{ 4}| 6([0 - 4][0 - 9]{ 3}| 5([0 - 4][0 - 9]{ 2}| 5([0 - 2][0 - 9] | 3[0 - 5])))");
+            reg1 = new Regex(@"^([0-9]|[1-9][0-9][0-9]{0,2}|[1-5][0-9]{4}|6([0-4][0-9]{3}|5([0-4][0-9]{2}|5([0-2][0-9]|3[0-5]))))$");
             if (!reg1.IsMatch(textBase40006.Text))
             {
                 MessageBox.Show("Please enter a legal number  ");
             }
             isMatch[6] = reg1.IsMatch(textBase40006.Text);
 
-            reg1 = new Regex(@"^[0-1]");
+            reg1 = new Regex(@"^[0-1]$");
             if (!reg1.IsMatch(textBase40008.Text))
             {
                 MessageBox.Show("Please enter a legal number");
@@ -609,7 +610,7 @@ namespace WindowsApplication1
                 MessageBox.Show("Please enter a legal number");
             }
             isMatch[10] = reg1.IsMatch(textBase40014.Text);
-            reg1 = new Regex(@"(^[1-9]?[0-9]$)|100");
+            reg1 = new Regex(@"^([1-9]?[0-9]|100)$");
 
             if (!reg1.IsMatch(textBase40015.Text))
             {

@@ -99,9 +99,9 @@ namespace WindowsApplication1
             }
             else
             {
-                // Enabled is set back to true only here, when the shown index differs from the
-                // saved setting.
-                if (comboBoxPcSoftCtrlMode.SelectedIndex != Convert.ToUInt16(GlobalVar.SysCfg.comboBoxPcSoftCtrlMode))
+                // Once a type 2 unit has locked the mode, the saved setting comes back and the box
+                // is enabled again. A mode the user picks is kept.
+                if (!comboBoxPcSoftCtrlMode.Enabled)
                 {
                     comboBoxPcSoftCtrlMode.Enabled = true;
                     comboBoxPcSoftCtrlMode.SelectedIndex = Convert.ToUInt16(GlobalVar.SysCfg.comboBoxPcSoftCtrlMode);
@@ -417,13 +417,13 @@ namespace WindowsApplication1
             return true;
         }
         /// <summary>
-        /// An empty or 0 entry gives 10. UInt16.Parse throws on non-numeric or over-65535 text. A
-        /// typed 65535 equals the "no delay chosen" marker used in kernelTimer_Tick.
+        /// An empty, 0, non-numeric or over-65535 entry gives 10. A typed 65535 equals the "no
+        /// delay chosen" marker used in kernelTimer_Tick.
         /// </summary>
         private void UPSShutDown_TimeForTimeDelayGet()
         {
             if (textEditShutTimeLen.Text.ToString() == "") UPSShutDown_TimeForTimeDelay = 10;
-            else if (UInt16.Parse(textEditShutTimeLen.Text.ToString()) > 0) UPSShutDown_TimeForTimeDelay = UInt16.Parse(textEditShutTimeLen.Text.ToString());
+            else if (UInt16.TryParse(textEditShutTimeLen.Text.ToString(), out ushort delay) && delay > 0) UPSShutDown_TimeForTimeDelay = delay;
             else UPSShutDown_TimeForTimeDelay = 10;
             if (UPSShutDown_TimeForTimeDelay == 0) UPSShutDown_TimeForTimeDelay = 10;
         }
@@ -529,8 +529,8 @@ namespace WindowsApplication1
                 Modbus.NeedChangeToConnect = 0;
             }
             if (this.Visible) toolStripStatusLabel5.Text = "T:" + Modbus.SendFrameCount.ToString() + "  R:" + Modbus.RevFrameCount.ToString();
-            // Read every tick. Convert.ToUInt16 throws on empty or non-numeric text.
-            Modbus.gNode = Convert.ToUInt16(textBoxRS485DevID.Text);
+            // Read every tick. Empty or non-numeric text keeps the last node.
+            if (UInt16.TryParse(textBoxRS485DevID.Text, out ushort node)) Modbus.gNode = node;
             // SOC of 15 or less shows empty, 16–30 danger, above 30 safe.
             if (Modbus.Get_37_40026_Soc <= 15)
             {
@@ -580,8 +580,8 @@ namespace WindowsApplication1
                                     UPSShutDown_TimeForTimeDelay = 3600;
                                 }
                                 // Mode 1 shuts down once SOC is below the typed threshold.
-                                // Int32.Parse throws on non-numeric text.
-                                if (Modbus.Get_37_40026_Soc < Int32.Parse(textEditShutSoc.Text.ToString()))
+                                // Non-numeric text sets no threshold.
+                                if (Int32.TryParse(textEditShutSoc.Text.ToString(), out int shutSoc) && Modbus.Get_37_40026_Soc < shutSoc)
                                 {
                                     IsNeedShutDown = true;
                                 }
@@ -679,9 +679,10 @@ namespace WindowsApplication1
                 Log = "PC To ShutDown When Vol:" + Modbus.Get_27_40016_VolI.ToString() + "mV After" + UPSShutDown_TimeForTimeDelay.ToString() + "S";
                 addMessage(Log);
             }
-            // The delay and SOC threshold are pushed to the dialog every tick. UInt16.Parse throws
-            // on non-numeric SOC text.
-            ShutDownFormV.SetDelayTimeSoc(UPSShutDown_TimeForTimeDelay,UInt16.Parse(textEditShutSoc.Text.ToString()));
+            // The delay and SOC threshold are pushed to the dialog every tick. Non-numeric SOC
+            // text shows as 0.
+            UInt16.TryParse(textEditShutSoc.Text.ToString(), out ushort soc);
+            ShutDownFormV.SetDelayTimeSoc(UPSShutDown_TimeForTimeDelay, soc);
             if (IsNeedShowShutDownForm)
             {
                 if (!ShutDownFormV.IsShow)

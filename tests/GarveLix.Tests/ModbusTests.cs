@@ -48,6 +48,10 @@ namespace GarveLix.Tests
                 Assert.StartsWith("T:", Ui.Get<ToolStripStatusLabel>(form, "toolStripStatusLabel5").Text);
                 Ui.Tick(form, "timer1");
                 Assert.Equal("SmartUPS\n90%", Ui.Get<NotifyIcon>(form, "notifyIcon1").Text);
+                // A PC shutdown mode picked while connected stays for the save.
+                Ui.Get<ComboBox>(form, "comboBoxPcSoftCtrlMode").SelectedIndex = 0;
+                Ui.Poll(form);
+                Assert.Equal(0, Ui.Get<ComboBox>(form, "comboBoxPcSoftCtrlMode").SelectedIndex);
 
                 ups.Set(40016, 11000);
                 ups.Set(40026, 20);
@@ -93,6 +97,12 @@ namespace GarveLix.Tests
                 Ui.Tick(form, "timer1");
                 Assert.EndsWith("Connected", Ui.Messages(form).Last());
                 Assert.False(Ui.Get<WarningForm>(form, "WarningFormV").Visible);
+                // While the id is retyped, the last one stays in use.
+                Ui.Get<TextBox>(form, "textBoxRS485DevID").Text = "";
+                uint received = Modbus.RevFrameCount;
+                Ui.Poll(form, 2);
+                Assert.Equal(1, Modbus.gNode);
+                Assert.True(Modbus.RevFrameCount > received);
                 form.Dispose();
             }
         }
@@ -105,18 +115,26 @@ namespace GarveLix.Tests
             {
                 MainForm form = Connect(ups, Ui.Settings(dir));
                 Ui.Poll(form, 2);
-                Ui.Get<CheckBox>(form, "checkEdit40015").Checked = true;
-                TextBox value = Ui.Get<TextBox>(form, "textBase40015");
-                Assert.False(value.ReadOnly);
-                value.Text = "200";
-                var texts = Ui.Answer(() => Ui.Call(form, "buttonDownLoad_ItemClick", null, EventArgs.Empty));
-                Assert.Contains("Please enter a legal number", texts);
-                Assert.DoesNotContain("Are you sure to Set parameters", texts);
+                // Percent 0-100, a register 0-65535, a type 0-2.
+                foreach (string[] illegal in new[] { new[] { "40015", "textBase40015", "200" }, new[] { "40015", "textBase40015", "1000" },
+                    new[] { "40011", "textBaseSet40011", "65536" }, new[] { "40005", "textBase40005", "25" } })
+                {
+                    Ui.Get<CheckBox>(form, "checkEdit" + illegal[0]).Checked = true;
+                    TextBox box = Ui.Get<TextBox>(form, illegal[1]);
+                    Assert.False(box.ReadOnly);
+                    string read = box.Text;
+                    box.Text = illegal[2];
+                    var shown = Ui.Answer(() => Ui.Call(form, "buttonDownLoad_ItemClick", null, EventArgs.Empty));
+                    Assert.Contains("Please enter a legal number", shown);
+                    Assert.DoesNotContain("Are you sure to Set parameters", shown);
+                    box.Text = read;
+                }
                 Ui.Poll(form, 2);
                 Assert.DoesNotContain(ups.Output, line => line.StartsWith("write"));
 
+                TextBox value = Ui.Get<TextBox>(form, "textBase40015");
                 value.Text = "50";
-                texts = Ui.Answer(() => Ui.Call(form, "buttonDownLoad_ItemClick", null, EventArgs.Empty));
+                var texts = Ui.Answer(() => Ui.Call(form, "buttonDownLoad_ItemClick", null, EventArgs.Empty));
                 Assert.Equal(new[] { "Are you sure to Set parameters" }, texts);
                 Ui.Poll(form, 3);
                 Assert.Contains(ups.Output, line => line.StartsWith("write") && line.Contains("40014=0 40015=50"));

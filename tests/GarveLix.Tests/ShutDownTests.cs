@@ -51,6 +51,8 @@ namespace GarveLix.Tests
         public void TimeModeShutsDownWhenTheCountdownEnds()
         {
             MainForm form = Start("0");
+            // The SOC box, not used in this mode, may be empty.
+            Ui.Get<TextBox>(form, "textEditShutSoc").Text = "";
             Ui.Tick(form, "kernelTimer");
             ShutDownForm dialog = Ui.Get<ShutDownForm>(form, "ShutDownFormV");
             Assert.True(dialog.Visible);
@@ -128,6 +130,12 @@ namespace GarveLix.Tests
             Seconds(form, 12);
             Assert.Equal(1, ScriptRuns);
             Assert.Equal("UPS Mode Swtich Is In <ForEver>", dialog.labelWarning.Text);
+
+            // A delay that is no number falls back to 10 s too.
+            Ui.Get<TextBox>(form, "textEditShutTimeLen").Text = "ten";
+            Modbus.Get_33_40022 = 1;
+            Seconds(form, 1);
+            Assert.Equal(10, dialog.UPSShutDownTime_TotalForTime);
             form.Dispose();
         }
 
