@@ -13,6 +13,7 @@ gcc -shared -fPIC -o "$run/ptyshim.so" "$root/stubs/ptyshim.c" -ldl
 [ -f "$run/AppData/UPSCfg.json" ] || cp "$root/stubs/UPSCfg.json" "$run/AppData/UPSCfg.json"
 [ -f "$run/ups-readings.txt" ] || cp "$root/stubs/ups-readings.txt" "$run/ups-readings.txt"
 ln -sf AppData/UPSCfg.json "$run/C:\\SmartUPS\\AppData\\UPSCfg.json"
+rm -f "$run/ups.log"
 python3 -u "$root/stubs/ups_standin.py" "$run/ups-readings.txt" "${UPS_NODE:-1}" "$run/ttyUPS" > "$run/ups.log" &
 ups=$!
 trap 'kill $ups 2>/dev/null' EXIT
