@@ -131,9 +131,9 @@ namespace WindowsApplication1
             // These two save at once on a click, not on CheckedChanged: ParLoad sets them, and a save
             // in the middle of loading would write the fields not loaded yet.
             checkEditAutoConnect = Add(tabPageStatus, new CheckBox(), 290, 258, 120, "Auto connect");
-            checkEditAutoConnect.Click += checkEdit7_CheckedChanged;
+            checkEditAutoConnect.Click += checkEditAutoConnect_Click;
             checkEditAutoHide = Add(tabPageStatus, new CheckBox(), 420, 258, 120, "Auto hide");
-            checkEditAutoHide.Click += checkEdit6_CheckedChanged;
+            checkEditAutoHide.Click += checkEditAutoHide_Click;
             labelWarning = Add(tabPageStatus, new Label(), 10, 292, 730);
             labelWarning.ForeColor = Color.Red;
             listBoxMessage = Add(tabPageStatus, new ListBox(), 10, 318, 730);
@@ -181,7 +181,7 @@ namespace WindowsApplication1
 
             // PC shutdown, the script run before it, the run log
             checkEditPCShutDown = Add(tabPageShutDown, new CheckBox(), 10, 10, 400, "Shut down the PC on power loss");
-            checkEditPCShutDown.CheckedChanged += checkEdit16_CheckedChanged;
+            checkEditPCShutDown.CheckedChanged += checkEditPCShutDown_CheckedChanged;
             comboBoxPcSoftCtrlMode = Add(tabPageShutDown, List(new ComboBox(), "Time delay", "SOC", "UPS signal"), 10, 40, 160);
             comboBoxPcSoftCtrlMode.SelectedIndexChanged += comboBoxPcSoftCtrlMode_SelectedIndexChanged;
             textEditShutTimeLen = Add(tabPageShutDown, new TextBox(), 180, 40, 60);

@@ -45,12 +45,12 @@ namespace WindowsApplication1
         {
         }
 
-        private void checkEdit6_CheckedChanged(object sender, EventArgs e)
+        private void checkEditAutoHide_Click(object sender, EventArgs e)
         {
             ParSave(false);
         }
 
-        private void checkEdit7_CheckedChanged(object sender, EventArgs e)
+        private void checkEditAutoConnect_Click(object sender, EventArgs e)
         {
             ParSave(false);
         }
@@ -275,7 +275,7 @@ namespace WindowsApplication1
             }
         }
 
-        private void checkEdit16_CheckedChanged(object sender, EventArgs e)
+        private void checkEditPCShutDown_CheckedChanged(object sender, EventArgs e)
         {
             ButtonForPCShutDownSet.Visible = true;
             PCShutDownViewFlush();
