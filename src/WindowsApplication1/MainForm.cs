@@ -85,12 +85,12 @@ namespace WindowsApplication1
             // mV × mA gives µW, and dividing by 1000 gives mW. For example, 24000 mV × 2000 mA =
             // 48,000,000, which becomes 48000 mW. The int product stays in range only while mV ×
             // mA is below about 2.1e9.
-            int Ucc = Modbus.Get_29_40018_VolO * Modbus.Get_30_40019_Current;
-            Ucc /= 1000;
+            int power = Modbus.Get_29_40018_VolO * Modbus.Get_30_40019_Current;
+            power /= 1000;
             // If computed power is above twice register 40020, the unit is treated as type 2. For
             // example, with 40020 = 20000, 48000 > 40000 gives 2. Type 2 locks the PC control mode
             // to index 2.
-            if (Ucc > Modbus.Get_31_40020 * 2) UPSVer = 2;
+            if (power > Modbus.Get_31_40020 * 2) UPSVer = 2;
             else UPSVer = 1;
             if (UPSVer == 2)
             {
@@ -107,7 +107,7 @@ namespace WindowsApplication1
                     comboBoxPcSoftCtrlMode.SelectedIndex = Convert.ToUInt16(GlobalVar.SysCfg.comboBoxPcSoftCtrlMode);
                 }
             }
-            PowerV.Text = Ucc.ToString() + "mW";
+            PowerV.Text = power.ToString() + "mW";
 
             CA.Text = Modbus.Get_32_40021.ToString() + "mV";
             if (Modbus.Get_33_40022 == 0) ControlMode.Text = "ForEver";
