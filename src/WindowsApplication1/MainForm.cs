@@ -168,7 +168,7 @@ namespace WindowsApplication1
             }
             // Temperature is stored with an offset of 1000, so a raw 1025 shows as 25℃.
             Text_TempInBox.Text = (Modbus.Get_46_40035 - 1000).ToString() + "℃";
-            uiBattery2.Power = (int)(Modbus.Get_37_40026_Soc);
+            uiBattery2.Power = Modbus.Get_37_40026_Soc;
             labelBatterySoc.Text = "SOC:" + Modbus.Get_37_40026_Soc.ToString() + "%";
             // Only value 3 lights the alarm. The other indicators light only on 1.
             if (Modbus.Get_39_40028 == 3) stateIndicatorComponent_DOAlarm.State = UILightState.On;
@@ -216,9 +216,9 @@ namespace WindowsApplication1
             if (checkEdit40003.Checked) Modbus.Set14_40003 = GetComParToSet();
             else Modbus.Set14_40003 = Modbus.Get_14_40003;
             // 40004 is always written as 1, and 39991/39992 as 0, whatever was read.
-            Modbus.Set15_40004 = (ushort)(1);
-            Modbus.Set2_39991 = (ushort)(0);
-            Modbus.Set3_39992 = (ushort)(0);
+            Modbus.Set15_40004 = 1;
+            Modbus.Set2_39991 = 0;
+            Modbus.Set3_39992 = 0;
             Modbus.Set4_39993 = Modbus.Get_4_39993;
             Modbus.Set5_39994 = Modbus.Get_5_39994;
             Modbus.Set6_39995 = Modbus.Get_6_39995;
@@ -227,30 +227,30 @@ namespace WindowsApplication1
             Modbus.Set9_39998 = Modbus.Get_9_39998;
             Modbus.Set10_39999 = Modbus.Get_10_39999;
             Modbus.Set11_40000 = Modbus.Get_11_40000;
-            Modbus.Set12_40001 = (ushort)Modbus.Get_12_40001;
-            Modbus.Set13_40002 = (ushort)Modbus.Get_13_40002;
+            Modbus.Set12_40001 = Modbus.Get_12_40001;
+            Modbus.Set13_40002 = Modbus.Get_13_40002;
             // Pairs match on the leading number (Set27 ← Get_27). From here on the trailing
             // register numbers differ by one.
-            Modbus.Set27_40017 = (ushort)(Modbus.Get_27_40016_VolI);
+            Modbus.Set27_40017 = Modbus.Get_27_40016_VolI;
             Modbus.Set28_40018 = Modbus.Get_28_40017;
-            Modbus.Set29_40019 = (ushort)(Modbus.Get_29_40018_VolO);
-            Modbus.Set30_40020 = (ushort)(Modbus.Get_30_40019_Current);
-            Modbus.Set31_40021 = (ushort)(Modbus.Get_31_40020);
-            Modbus.Set32_40022 = (ushort)(Modbus.Get_32_40021);
-            Modbus.Set33_40023 = (ushort)(Modbus.Get_33_40022);
-            Modbus.Set34_40024 = (ushort)(Modbus.Get_34_40023);
-            Modbus.Set35_40025 = (ushort)(Modbus.Get_35_40024);
-            Modbus.Set36_40026 = (ushort)(Modbus.Get_36_40025);
+            Modbus.Set29_40019 = Modbus.Get_29_40018_VolO;
+            Modbus.Set30_40020 = Modbus.Get_30_40019_Current;
+            Modbus.Set31_40021 = Modbus.Get_31_40020;
+            Modbus.Set32_40022 = Modbus.Get_32_40021;
+            Modbus.Set33_40023 = Modbus.Get_33_40022;
+            Modbus.Set34_40024 = Modbus.Get_34_40023;
+            Modbus.Set35_40025 = Modbus.Get_35_40024;
+            Modbus.Set36_40026 = Modbus.Get_36_40025;
             Modbus.Set37_40027 = Modbus.Get_37_40026_Soc;
-            Modbus.Set38_40028 = (ushort)(Modbus.Get_38_40027);
-            Modbus.Set39_40029 = (ushort)(Modbus.Get_39_40028);
-            Modbus.Set40_40030 = (ushort)(Modbus.Get_40_40029);
-            Modbus.Set41_40031 = (ushort)(Modbus.Get_41_40030);
-            Modbus.Set42_40032 = (ushort)(Modbus.Get_42_40031);
-            Modbus.Set43_40033 = (ushort)(Modbus.Get_43_40032);
-            Modbus.Set44_40034 = (ushort)(Modbus.Get_44_40033);
-            Modbus.Set45_40035 = (ushort)(Modbus.Get_45_40034);
-            Modbus.Set46_40036 = (ushort)(Modbus.Get_46_40035);
+            Modbus.Set38_40028 = Modbus.Get_38_40027;
+            Modbus.Set39_40029 = Modbus.Get_39_40028;
+            Modbus.Set40_40030 = Modbus.Get_40_40029;
+            Modbus.Set41_40031 = Modbus.Get_41_40030;
+            Modbus.Set42_40032 = Modbus.Get_42_40031;
+            Modbus.Set43_40033 = Modbus.Get_43_40032;
+            Modbus.Set44_40034 = Modbus.Get_44_40033;
+            Modbus.Set45_40035 = Modbus.Get_45_40034;
+            Modbus.Set46_40036 = Modbus.Get_46_40035;
             Modbus.Set47_40037 = Modbus.Get_47_40036;
         }
         private void DisplayUpdataConfigForSet()
@@ -422,8 +422,8 @@ namespace WindowsApplication1
         /// </summary>
         private void UPSShutDown_TimeForTimeDelayGet()
         {
-            if (textEditShutTimeLen.Text.ToString() == "") UPSShutDown_TimeForTimeDelay = 10;
-            else if (UInt16.TryParse(textEditShutTimeLen.Text.ToString(), out ushort delay) && delay > 0) UPSShutDown_TimeForTimeDelay = delay;
+            if (textEditShutTimeLen.Text == "") UPSShutDown_TimeForTimeDelay = 10;
+            else if (UInt16.TryParse(textEditShutTimeLen.Text, out ushort delay) && delay > 0) UPSShutDown_TimeForTimeDelay = delay;
             else UPSShutDown_TimeForTimeDelay = 10;
             if (UPSShutDown_TimeForTimeDelay == 0) UPSShutDown_TimeForTimeDelay = 10;
         }
@@ -581,7 +581,7 @@ namespace WindowsApplication1
                                 }
                                 // Mode 1 shuts down once SOC is below the typed threshold.
                                 // Non-numeric text sets no threshold.
-                                if (Int32.TryParse(textEditShutSoc.Text.ToString(), out int shutSoc) && Modbus.Get_37_40026_Soc < shutSoc)
+                                if (Int32.TryParse(textEditShutSoc.Text, out int shutSoc) && Modbus.Get_37_40026_Soc < shutSoc)
                                 {
                                     IsNeedShutDown = true;
                                 }
@@ -681,7 +681,7 @@ namespace WindowsApplication1
             }
             // The delay and SOC threshold are pushed to the dialog every tick. Non-numeric SOC
             // text shows as 0.
-            UInt16.TryParse(textEditShutSoc.Text.ToString(), out ushort soc);
+            UInt16.TryParse(textEditShutSoc.Text, out ushort soc);
             ShutDownFormV.SetDelayTimeSoc(UPSShutDown_TimeForTimeDelay, soc);
             if (IsNeedShowShutDownForm)
             {
