@@ -117,8 +117,6 @@ namespace GarveLix
             // changed AmsNetID or IPPort is picked up on the next pass.
             using (TcAdsClient client = new TcAdsClient())
             {
-                System.Threading.CancellationToken m_cancel = System.Threading.CancellationToken.None;
-
                 /***********连接PLC**************/
                 try
                 {
@@ -132,7 +130,6 @@ namespace GarveLix
                 }
 
                 int resultHandle;
-                Exception ex;
 
                 /******************UPS 基础信息写入***********************/
                 //UPS计数写入
@@ -151,8 +148,7 @@ namespace GarveLix
                 }
                 catch (Exception e)
                 {
-                    ex = e;
-                    Console.WriteLine(ex);
+                    Console.WriteLine(e);
                 }
 
                 //UPS信息写入
@@ -167,8 +163,7 @@ namespace GarveLix
                 }
                 catch (Exception e)
                 {
-                    ex = e;
-                    Console.WriteLine(ex);
+                    Console.WriteLine(e);
                 }
 
                 try
@@ -180,8 +175,7 @@ namespace GarveLix
                 }
                 catch (Exception e)
                 {
-                    ex = e;
-                    Console.WriteLine(ex);
+                    Console.WriteLine(e);
                 }
                 try
                 {
@@ -192,8 +186,7 @@ namespace GarveLix
                 }
                 catch (Exception e)
                 {
-                    ex = e;
-                    Console.WriteLine(ex);
+                    Console.WriteLine(e);
                 }
                 try
                 {
@@ -204,8 +197,7 @@ namespace GarveLix
                 }
                 catch (Exception e)
                 {
-                    ex = e;
-                    Console.WriteLine(ex);
+                    Console.WriteLine(e);
                 }
 
                 try
@@ -219,8 +211,7 @@ namespace GarveLix
                 }
                 catch (Exception e)
                 {
-                    ex = e;
-                    Console.WriteLine(ex);
+                    Console.WriteLine(e);
                 }
 
                 try
@@ -232,8 +223,7 @@ namespace GarveLix
                 }
                 catch (Exception e)
                 {
-                    ex = e;
-                    Console.WriteLine(ex);
+                    Console.WriteLine(e);
                 }
 
                 try
@@ -245,8 +235,7 @@ namespace GarveLix
                 }
                 catch (Exception e)
                 {
-                    ex = e;
-                    Console.WriteLine(ex);
+                    Console.WriteLine(e);
                 }
             }
 

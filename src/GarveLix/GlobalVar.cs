@@ -145,10 +145,8 @@ namespace GarveLix
             Exception oe = e.Exception;
             if (oe != null)
             {
-                string str = string.Format(st + "异常类型：{0}\r\n异常消息：{1}\r\n异常信息：{2}\r\n",
+                shuchu = string.Format(st + "异常类型：{0}\r\n异常消息：{1}\r\n异常信息：{2}\r\n",
                     oe.GetType().Name, oe.Message, oe.StackTrace);
-
-                shuchu = str;
             }
             else
             {
@@ -179,10 +177,8 @@ namespace GarveLix
             Exception ex = (Exception)e.ExceptionObject;
             if (ex != null)
             {
-                string str = string.Format(st + "异常类型：{0}\r\n异常消息：{1}\r\n异常信息：{2}\r\n",
+                shuchu = string.Format(st + "异常类型：{0}\r\n异常消息：{1}\r\n异常信息：{2}\r\n",
                     ex.GetType().Name, ex.Message, ex.StackTrace);
-
-                shuchu = str;
             }
             else
             {

@@ -377,8 +377,7 @@ namespace WindowsApplication1
 
         private void comboBoxPcSoftCtrlMode_SelectedIndexChanged(object sender, EventArgs e)
         {
-            int index = comboBoxPcSoftCtrlMode.SelectedIndex;
-            switch (index)
+            switch (comboBoxPcSoftCtrlMode.SelectedIndex)
             {
                 // Index 1 shows the SOC threshold. Every other index, including -1 with nothing
                 // selected, shows the time length.

@@ -200,15 +200,10 @@ namespace WindowsApplication1
             Application.SetCompatibleTextRenderingDefault(false);
 
 
-            // 获取当前用户身份
-            var identity = System.Security.Principal.WindowsIdentity.GetCurrent(); //获取身份
-
             Application.ThreadException += GlobalVar.Application_ThreadException;
             AppDomain.CurrentDomain.UnhandledException += GlobalVar.CurrentDomain_UnhandledException;
 
             // 运行主窗体
-            Application.EnableVisualStyles();
-            Application.EnableVisualStyles();
             // Blocks on the message loop until MainForm closes, so Main returns only after the
             // form is gone.
             Application.Run(new MainForm());
